@@ -24,7 +24,7 @@ namespace TeachClient
 
                 set.IgnoreComments = true;
 
-                XmlReader reader = XmlReader.Create("Profile_Pc512K.xml", set);
+                XmlReader reader = XmlReader.Create(path, set);
                 doc.Load(reader);
 
                 XmlNode xNode;
@@ -32,7 +32,9 @@ namespace TeachClient
                 XmlElement xElem1;
 
                 xNode = doc.SelectSingleNode("Profile");
-                xElem1 = (XmlElement)xNode.SelectSingleNode("VideoFormat");
+                xElem1 = (XmlElement)xNode.SelectSingleNode(node);
+                reader.Close();
+                return xElem1.GetAttribute(attribute);
 
             }
             catch (Exception ex)
