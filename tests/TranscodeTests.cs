@@ -41,6 +41,7 @@ namespace TeachClient.Tests
 
             Assert.Equal(new[] { "转码成功", "转码成功", "转码失败", "转码失败" }, form.grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[3].Value));
             Assert.Equal("3.000000", Helpers.Run("ffprobe", "-v error -show_entries format=duration -of csv=p=0 " + Path.Combine(folder, "output", "b.mp4")));
+            Assert.True(form.folderBrowserButton.Enabled);
             Assert.False(form.beginTranscodeButton.Enabled);
             Assert.False(form.endTranscodeButton.Enabled);
             form.Close();
