@@ -23,6 +23,14 @@ namespace TeachClient.Tests
             return form;
         }
 
+        private static void AssertButtonsResetAndClose(ClientForm form)
+        {
+            Assert.True(form.folderBrowserButton.Enabled);
+            Assert.False(form.beginTranscodeButton.Enabled);
+            Assert.False(form.endTranscodeButton.Enabled);
+            form.Close();
+        }
+
         [Fact]
         public void BeginTranscodesEachRowAndMarksFailures()
         {
@@ -41,10 +49,7 @@ namespace TeachClient.Tests
 
             Assert.Equal(new[] { "转码成功", "转码成功", "转码失败", "转码失败" }, form.grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[3].Value));
             Assert.Equal("3.000000", Helpers.Run("ffprobe", "-v error -show_entries format=duration -of csv=p=0 " + Path.Combine(folder, "output", "b.mp4")));
-            Assert.True(form.folderBrowserButton.Enabled);
-            Assert.False(form.beginTranscodeButton.Enabled);
-            Assert.False(form.endTranscodeButton.Enabled);
-            form.Close();
+            AssertButtonsResetAndClose(form);
         }
 
         [Fact]
@@ -61,10 +66,7 @@ namespace TeachClient.Tests
 
             Assert.Empty(Process.GetProcessesByName("ffmpeg"));
             Assert.NotEqual("转码成功", form.grid.Rows[0].Cells[3].Value);
-            Assert.True(form.folderBrowserButton.Enabled);
-            Assert.False(form.beginTranscodeButton.Enabled);
-            Assert.False(form.endTranscodeButton.Enabled);
-            form.Close();
+            AssertButtonsResetAndClose(form);
         }
 
         [Fact]
