@@ -15,10 +15,12 @@ namespace TeachClient
            
             long startPos = 0;
             String reVal = "";
+            FileStream fs = null;
+            Stream so = null;
             try
             {
 
-                FileStream fs = new FileStream(FileName, FileMode.Create);
+                fs = new FileStream(FileName, FileMode.Create);
 
                 startPos = 0;
                 // 打开网络连接
@@ -30,7 +32,7 @@ namespace TeachClient
                     (HttpWebResponse)myRequest.GetResponse();
                 long totalBytes = myResponse.ContentLength;
 
-                Stream so = myResponse.GetResponseStream();
+                so = myResponse.GetResponseStream();
 
                 //读取远程文件到本地文件中
 
@@ -55,6 +57,15 @@ namespace TeachClient
             catch (Exception ex)
             {
                 log.Error("文件下载失败", ex);
+                if (so != null)
+                {
+                    so.Close();
+                }
+                if (fs != null)
+                {
+                    fs.Close();
+                    File.Delete(FileName);
+                }
             }
   
 

@@ -27,7 +27,7 @@ namespace TeachClient
                 try
                 {
                     System.IO.FileInfo file = new System.IO.FileInfo(path);
-                    System.IO.StreamWriter sw = new System.IO.StreamWriter(file.Open(System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite), Encoding.UTF8);
+                    System.IO.StreamWriter sw = new System.IO.StreamWriter(file.Open(System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite), new UTF8Encoding(false));
                     sw.WriteLine("[sysconfig]");
                     sw.WriteLine("name=");
                     sw.WriteLine("weburl=http://test1.transcode.example");

@@ -24,8 +24,10 @@ namespace TeachClient
 
                 set.IgnoreComments = true;
 
-                XmlReader reader = XmlReader.Create(path, set);
-                doc.Load(reader);
+                using (XmlReader reader = XmlReader.Create(path, set))
+                {
+                    doc.Load(reader);
+                }
 
                 XmlNode xNode;
 
@@ -33,7 +35,6 @@ namespace TeachClient
 
                 xNode = doc.SelectSingleNode("Profile");
                 xElem1 = (XmlElement)xNode.SelectSingleNode(node);
-                reader.Close();
                 return xElem1.GetAttribute(attribute);
 
             }

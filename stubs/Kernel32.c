@@ -17,10 +17,6 @@ int GetPrivateProfileString(const char *section, const char *key, const char *de
     while (file && fgets(line, sizeof line, file))
     {
         char *s = line, *eq;
-        if (!strncmp(s, "\xEF\xBB\xBF", 3))
-        {
-            s += 3;
-        }
         s[strcspn(s, "\r\n")] = 0;
         if (*s == '[')
         {
