@@ -38,14 +38,14 @@ namespace TeachClient
 
                 long totalDownloadedByte = startPos;
                 byte[] by = new byte[1024];
-                int osize = so.Read(by, 0, (int)by.Length);
+                int osize = so.Read(by, 0, by.Length);
                 while (osize > 0)
                 {
                    
                     totalDownloadedByte = osize + totalDownloadedByte;
                     System.Windows.Forms.Application.DoEvents();
                     fs.Write(by, 0, osize);
-                    osize = so.Read(by, 0, (int)by.Length); 
+                    osize = so.Read(by, 0, by.Length); 
                }
                 fs.Close();
               

@@ -77,11 +77,9 @@ namespace TeachClient
         /// <returns></returns>
         public string GetFileHTML(string url)
         {
-            Encoding code = Encoding.UTF8;
-            using (System.Net.WebClient wc = new System.Net.WebClient() { Encoding = code })
+            using (System.Net.WebClient wc = new System.Net.WebClient() { Encoding = Encoding.UTF8 })
             {
-                string content = wc.DownloadString(url);
-                return content;
+                return wc.DownloadString(url);
             }
 
         }
@@ -95,7 +93,7 @@ namespace TeachClient
         public string IniReadValue(string IniFileName, string Section, string Key)
         {
             System.Text.StringBuilder temp = new System.Text.StringBuilder(500);
-            GetPrivateProfileString(Section, Key, "", temp, 500, IniFileName);
+            GetPrivateProfileString(Section, Key, "", temp, temp.Capacity, IniFileName);
             return temp.ToString();
 
         }
@@ -109,8 +107,7 @@ namespace TeachClient
             using (FileStream fs = new FileStream(path, FileMode.Open))
             {
                 MD5 md5 = new MD5CryptoServiceProvider();
-                byte[] s = md5.ComputeHash(fs);
-                foreach (byte b in s)
+                foreach (byte b in md5.ComputeHash(fs))
                 {
                     result = result + Convert.ToString(b, 16);
                 }
