@@ -16,7 +16,7 @@ namespace TeachClient
             long startPos = 0;
             String reVal = "";
             FileStream fs = null;
-            Stream so = null;
+            Stream responseStream = null;
             try
             {
 
@@ -32,24 +32,24 @@ namespace TeachClient
                     (HttpWebResponse)myRequest.GetResponse();
                 long totalBytes = myResponse.ContentLength;
 
-                so = myResponse.GetResponseStream();
+                responseStream = myResponse.GetResponseStream();
 
                 //读取远程文件到本地文件中
 
                 long totalDownloadedByte = startPos;
-                byte[] by = new byte[1024];
-                int osize = so.Read(by, 0, by.Length);
-                while (osize > 0)
+                byte[] buffer = new byte[1024];
+                int readSize = responseStream.Read(buffer, 0, buffer.Length);
+                while (readSize > 0)
                 {
                    
-                    totalDownloadedByte = osize + totalDownloadedByte;
+                    totalDownloadedByte = readSize + totalDownloadedByte;
                     System.Windows.Forms.Application.DoEvents();
-                    fs.Write(by, 0, osize);
-                    osize = so.Read(by, 0, by.Length); 
+                    fs.Write(buffer, 0, readSize);
+                    readSize = responseStream.Read(buffer, 0, buffer.Length); 
                }
                 fs.Close();
               
-                so.Close();
+                responseStream.Close();
                 reVal = "SUCCESS";
 
                 log.Info("文件下载成功");
@@ -57,9 +57,9 @@ namespace TeachClient
             catch (Exception ex)
             {
                 log.Error("文件下载失败", ex);
-                if (so != null)
+                if (responseStream != null)
                 {
-                    so.Close();
+                    responseStream.Close();
                 }
                 if (fs != null)
                 {

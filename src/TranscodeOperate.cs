@@ -17,8 +17,8 @@ namespace TeachClient
         public void transprogress(Object obj)
         {
             log.Info("开始转码线程！");
-            List<TranscodeInfo> upList = (List<TranscodeInfo>)obj;
-            if (upList.Count <= 0)
+            List<TranscodeInfo> transcodeList = (List<TranscodeInfo>)obj;
+            if (transcodeList.Count <= 0)
             {
                 return;
             }
@@ -26,7 +26,7 @@ namespace TeachClient
             int result;
             int pos = 0;
             int state = 0;
-            foreach (TranscodeInfo transcodeInfo in upList)
+            foreach (TranscodeInfo transcodeInfo in transcodeList)
             {
                 row = transcodeInfo.Row;
                 result = TransVideo.Transcode(transcodeInfo.SourcefileName, transcodeInfo.OutPutPath, transcodeInfo.Row);
@@ -66,9 +66,9 @@ namespace TeachClient
             }
             // Buttons are reset through the first entry's form, which the non-empty check above
             // ensures exists.
-            upList[0].ClientForm.SetFolderBrowserButton(true);
-            upList[0].ClientForm.SetBeginTranscodeButton(false);
-            upList[0].ClientForm.SetEndTranscodeButton(false);
+            transcodeList[0].ClientForm.SetFolderBrowserButton(true);
+            transcodeList[0].ClientForm.SetBeginTranscodeButton(false);
+            transcodeList[0].ClientForm.SetEndTranscodeButton(false);
             log.Info("转码线程已完成！");
         }
     }

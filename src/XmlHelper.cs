@@ -31,11 +31,11 @@ namespace TeachClient
 
                 XmlNode xNode;
 
-                XmlElement xElem1;
+                XmlElement xElem;
 
                 xNode = doc.SelectSingleNode("Profile");
-                xElem1 = (XmlElement)xNode.SelectSingleNode(node);
-                return xElem1.GetAttribute(attribute);
+                xElem = (XmlElement)xNode.SelectSingleNode(node);
+                return xElem.GetAttribute(attribute);
 
             }
             catch (Exception ex)
